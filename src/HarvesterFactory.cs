@@ -1,0 +1,9 @@
+using VellaTia.Common;
+
+namespace VellaTia.Harvesters
+{
+    /// <inheritdoc />
+    public class HarvesterFactory : Factory<IHarvester>
+    {
+    }
+}
