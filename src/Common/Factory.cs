@@ -1,0 +1,9 @@
+namespace VellaTia.Common
+{
+    /// <summary>
+    /// Base of the factories that create a T.
+    /// </summary>
+    public class Factory<T>
+    {
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace VellaTia.Harvesters.Tests
+{
+    public class HarvesterTests
+    {
+        [Theory]
+        [InlineData("usb://PRINTER1", "USB")]
+        [InlineData("http://printer2", "NW")]
+        [InlineData("ftp://host", "ftp")]
+        public void ConnectivityHarvesterGivesTheConnectivityOfTheScheme(string productInstance, string connectivity)
+        {
+            var file = new ConnectivityHarvester().HarvestFiles(productInstance, null).Single();
+
+            Assert.Equal(connectivity, file.Text);
+        }
+
+        [Fact]
+        public void ConnectivityHarvesterGivesNothingForAnUnparsableInstance()
+        {
+            Assert.Empty(new ConnectivityHarvester().HarvestFiles("not a uri", null));
+        }
+
+        [Fact]
+        public void CustomHarvesterReadsEachLogFileAndStopsAtAMissingOne()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            try
+            {
+                var first = Path.Combine(dir, "first.log");
+                var second = Path.Combine(dir, "second.log");
+                File.WriteAllText(first, "one");
+                File.WriteAllText(second, "two");
+
+                var files = new CustomHarvester(new[] { first, second, Path.Combine(dir, "missing.log"), first })
+                    .HarvestFiles(null, null).ToList();
+
+                Assert.Equal(new[] { "first.log", "second.log" }, files.Select(f => f.Filename));
+                Assert.Equal(new[] { "one", "two" }, files.Select(f => f.Text));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FileExistsHarvesterTellsWhichFilesAreUnderProgramFiles()
+        {
+            var name = "vellatia-" + Guid.NewGuid() + ".txt";
+            var path = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "/" + name;
+            File.WriteAllText(path, "");
+            try
+            {
+                var file = new FileExistsHarvester().HarvestFiles(null,
+                    new[] { Templates.Of(name, "THERE"), Templates.Of("missing-" + name, "MISSING") }).Single();
+
+                Assert.Equal("THERE: yes\nMISSING: no\n", file.Text);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void NetApiHarvesterGivesTheEnvironmentFacts()
+        {
+            var file = new NetApiHarvester().HarvestFiles(null, null).Single();
+
+            Assert.Contains("OS Platform: " + Environment.OSVersion.Platform + "\n", file.Text);
+            Assert.Contains("CLR Version Major: " + Environment.Version.Major + "\n", file.Text);
+            Assert.Contains("Processor Count: " + Environment.ProcessorCount + "\n", file.Text);
+        }
+    }
+}
