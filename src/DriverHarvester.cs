@@ -143,10 +143,8 @@ namespace VellaTia.Harvesters
             // Extract the key name from the key name that comes from OpenSubKey
             var keyName = selectedDriverKey.Name.Substring(selectedDriverKey.Name.IndexOf(@"\", StringComparison.InvariantCulture) + 1);
 
-            // A null template list makes the registry harvester hit an exception and return null,
-            // and enumerating null here then throws.
             var harvestedFilesFromRegistry = newRegistryHarvester
-                .HarvestFiles(keyName, null);
+                .HarvestFiles(keyName, templateFiles);
 
             foreach (var harvestedFile in harvestedFilesFromRegistry)
             {

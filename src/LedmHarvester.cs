@@ -22,6 +22,7 @@ namespace VellaTia.Harvesters
             ProductInstanceDispatcher.Register("usb", u => new UnifiedLedmIo(VellaTia.Contracts.UnifiedLedmSource.Ledm, u.Host.ToUpper()));
             ProductInstanceDispatcher.Register("http", u => new UnifiedLedmIo(VellaTia.Contracts.UnifiedLedmSource.WsDiscovery, u.Host));
             ProductInstanceDispatcher.Register("https", u => new UnifiedLedmIo(VellaTia.Contracts.UnifiedLedmSource.WsDiscovery, u.Host));
+            ProductInstanceDispatcher.Register("file", u => new FileLedmIo(u.AbsolutePath, u.Host));
         }
 
         public LedmHarvester(IProductInstanceDispatcher<ILedmIo> productInstanceDispatcher)

@@ -67,6 +67,33 @@ namespace VellaTia.Harvesters.Tests
         }
 
         [Fact]
+        public void LedmHarvesterReadsResourcesOfACachedSnapshot()
+        {
+            // The URI path loses its leading "/", so under Linux the snapshot folder is relative to
+            // the working directory.
+            var folder = "ledm-" + Guid.NewGuid();
+            Directory.CreateDirectory(Path.Combine(folder, "DevMgmt"));
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "DevMgmt", "ProductConfigDyn.xml"), "<config/>");
+                File.WriteAllText(Path.Combine(folder, "DevMgmt", "ConsumableConfigDyn.xml"), "<supplies/>");
+                var templates = new[] { "/DevMgmt/ProductConfigDyn.xml", "/DevMgmt/ConsumableConfigDyn.xml", "/DevMgmt/Missing.xml" }
+                    .Select(name => Templates.Of(name)).ToList();
+
+                var files = new LedmHarvester().HarvestFiles("file:///" + folder, templates).ToList();
+
+                Assert.Equal(new[] { "ProductConfigDyn.xml", "ConsumableConfigDyn.xml", "Missing.xml" }, files.Select(f => f.Filename));
+                Assert.Equal(new[] { "<config/>", "<supplies/>", null }, files.Select(f => f.Text));
+                Assert.Equal(Path.GetDirectoryName("/DevMgmt/ProductConfigDyn.xml"), files[0].RelativePath);
+                Assert.Empty(new LedmHarvester().HarvestFiles("ftp://printer", templates));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void NetApiHarvesterGivesTheEnvironmentFacts()
         {
             var file = new NetApiHarvester().HarvestFiles(null, null).Single();
