@@ -41,27 +41,27 @@ namespace VellaTia.Harvesters
             } 
             foreach (var filename in Files)
             {
-                // A null entry, a missing file or an access error ends the whole enumeration with
-                // break, so later paths in the list are never read.
+                // A null entry or an access error ends the whole enumeration with break, so later
+                // paths in the list are never read; a missing file is skipped.
                 if (filename == null) break;
                 // Each path must be an absolute path or URI; a relative path makes the Uri
                 // constructor throw out of the iterator.
                 var uri = new Uri(filename);
                 string contents;
 
-                var fileInfo = new FileInfo(uri.AbsolutePath);
+                var fileInfo = new FileInfo(uri.LocalPath);
                 if (!fileInfo.Exists)
                 {
-                    break;
+                    continue;
                 }
 
                 try
                 {
-                    contents = File.ReadAllText(uri.AbsolutePath);
+                    contents = File.ReadAllText(uri.LocalPath);
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    DebugLog.LogDebugMessage(string.Format("Unable to access file '{0}': {1}", uri.AbsolutePath, ex));
+                    DebugLog.LogDebugMessage(string.Format("Unable to access file '{0}': {1}", uri.LocalPath, ex));
                     break;
                 }
 

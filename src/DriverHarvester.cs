@@ -65,8 +65,11 @@ namespace VellaTia.Harvesters
 
                 try
                 {
-                    if (printerSubKey.OpenSubKey(hostName).GetValue(valueToLookFor).ToString().ToUpperInvariant()
-                        .Contains(baseUri.Host.ToUpperInvariant()))
+                    // The device instance id holds the host among other parts, while the stored
+                    // IP address must be the host itself.
+                    var storedValue = printerSubKey.OpenSubKey(hostName).GetValue(valueToLookFor).ToString().ToUpperInvariant();
+                    if (hostName == "PnPData" ? storedValue.Contains(baseUri.Host.ToUpperInvariant())
+                        : storedValue == baseUri.Host.ToUpperInvariant())
                     {
                         targetNamedPrinter = printerSubKey;
                         break;

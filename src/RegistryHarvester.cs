@@ -166,6 +166,7 @@ namespace VellaTia.Harvesters
                                     output.AppendFormat("{0}: no\n", match.Name);
                             }
                         }
+                        if (rootKey != null) rootKey.Close();
                     }
                 }
                 catch (Exception ex)

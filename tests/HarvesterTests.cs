@@ -25,21 +25,21 @@ namespace VellaTia.Harvesters.Tests
         }
 
         [Fact]
-        public void CustomHarvesterReadsEachLogFileAndStopsAtAMissingOne()
+        public void CustomHarvesterReadsEachLogFileAndSkipsAMissingOne()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             try
             {
                 var first = Path.Combine(dir, "first.log");
-                var second = Path.Combine(dir, "second.log");
+                var second = Path.Combine(dir, "second log.log");
                 File.WriteAllText(first, "one");
                 File.WriteAllText(second, "two");
 
                 var files = new CustomHarvester(new[] { first, second, Path.Combine(dir, "missing.log"), first })
                     .HarvestFiles(null, null).ToList();
 
-                Assert.Equal(new[] { "first.log", "second.log" }, files.Select(f => f.Filename));
-                Assert.Equal(new[] { "one", "two" }, files.Select(f => f.Text));
+                Assert.Equal(new[] { "first.log", "second log.log", "first.log" }, files.Select(f => f.Filename));
+                Assert.Equal(new[] { "one", "two", "one" }, files.Select(f => f.Text));
             }
             finally
             {

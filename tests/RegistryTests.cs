@@ -63,6 +63,12 @@ namespace VellaTia.Harvesters.Tests
 
             Assert.Equal("VERSION: 1.2\n", file.Text);
             Assert.Empty(new DriverHarvester().HarvestFiles("usb://OTHER99", templates));
+
+            _keys.Create(printer + @" Network\PrinterDriverData").SetValue("HPEWSIPAddress", "10.0.0.15");
+            _keys.Create(printer + @" Network\DsSpooler").SetValue("driverName", _product + " Driver");
+
+            Assert.Equal("VERSION: 1.2\n", new DriverHarvester().HarvestFiles("http://10.0.0.15", templates).Single().Text);
+            Assert.Empty(new DriverHarvester().HarvestFiles("http://10.0.0.1", templates));
         }
     }
 }
