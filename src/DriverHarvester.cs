@@ -36,13 +36,13 @@ namespace VellaTia.Harvesters
             RegistryKey printerSubKey = null;
             RegistryKey targetNamedPrinter = null;
 
-            var hostName = string.Empty;
+            var subKeyName = string.Empty;
             var valueToLookFor = string.Empty;
 
             foreach (var printerName in printerKey.GetSubKeyNames())
             {
                 printerSubKey = printerKey.OpenSubKey(printerName);
-                hostName = string.Empty;
+                subKeyName = string.Empty;
                 valueToLookFor = string.Empty;
 
                 // USB devices are matched on their PnP device instance id and network devices on
@@ -51,12 +51,12 @@ namespace VellaTia.Harvesters
                 switch (baseUri.Scheme.ToUpperInvariant())
                 {
                     case "USB":
-                        hostName = "PnPData";
+                        subKeyName = "PnPData";
                         valueToLookFor = "DeviceInstanceId";
                         break;
                     case "HTTP":
                     case "HTTPS":
-                        hostName = "PrinterDriverData";
+                        subKeyName = "PrinterDriverData";
                         valueToLookFor = "HPEWSIPAddress";
                         break;
                     default:
@@ -67,8 +67,8 @@ namespace VellaTia.Harvesters
                 {
                     // The device instance id holds the host among other parts, while the stored
                     // IP address must be the host itself.
-                    var storedValue = printerSubKey.OpenSubKey(hostName).GetValue(valueToLookFor).ToString().ToUpperInvariant();
-                    if (hostName == "PnPData" ? storedValue.Contains(baseUri.Host.ToUpperInvariant())
+                    var storedValue = printerSubKey.OpenSubKey(subKeyName).GetValue(valueToLookFor).ToString().ToUpperInvariant();
+                    if (subKeyName == "PnPData" ? storedValue.Contains(baseUri.Host.ToUpperInvariant())
                         : storedValue == baseUri.Host.ToUpperInvariant())
                     {
                         targetNamedPrinter = printerSubKey;
