@@ -54,14 +54,14 @@ namespace VellaTia.Harvesters
         private List<FileInfo> HarvestFileList(string sourceDir)
         {
             var harvestFiles = new List<FileInfo>();
-            var missingFiles = string.Empty;
+            var filePath = string.Empty;
 
             foreach (var file in Files)
             {
-                missingFiles = Path.Combine(sourceDir, file);
-                if (File.Exists(missingFiles))
+                filePath = Path.Combine(sourceDir, file);
+                if (File.Exists(filePath))
                 {
-                    harvestFiles.Add(new FileInfo(missingFiles));
+                    harvestFiles.Add(new FileInfo(filePath));
                 }
             }
 
