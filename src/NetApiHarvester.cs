@@ -22,7 +22,7 @@ namespace VellaTia.Harvesters
             // Under .NET 4.5 OSVersion can report a compatibility version unless the application
             // manifests newer OS support.
             var baseOs = Environment.OSVersion;
-            var environment = Environment.Version;
+            var clrVersion = Environment.Version;
             
             var text = string.Format("OS Version String: {0}\n" +
                 "OS Service Pack: {1}\n" +
@@ -48,11 +48,11 @@ namespace VellaTia.Harvesters
                 baseOs.Version.Minor,
                 baseOs.Version.MinorRevision,
                 baseOs.Version.Revision,
-                environment.Build,
-                environment.Major,
-                environment.MajorRevision,
-                environment.Minor,
-                environment.MinorRevision,
+                clrVersion.Build,
+                clrVersion.Major,
+                clrVersion.MajorRevision,
+                clrVersion.Minor,
+                clrVersion.MinorRevision,
                 Environment.ProcessorCount);
                 
             yield return new HarvestedFile
